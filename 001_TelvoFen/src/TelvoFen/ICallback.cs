@@ -1,0 +1,16 @@
+using System;
+
+namespace TelvoFen
+{
+    interface ICallback
+    {
+        /// <summary>
+        /// Called once per copied file with its source and destination paths.
+        /// </summary>
+        void OnProgress(string strSrc, string strDest);
+        /// <summary>
+        /// Receives the package path and how many files were collected.
+        /// </summary>
+        void OnCompletion(string strPackagePath, UInt32 uiCollected);
+    }
+}
