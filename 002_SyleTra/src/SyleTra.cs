@@ -12,25 +12,6 @@ using Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests;
 
 namespace SyleTra
 {
-    public interface ISyleTra
-    {
-        void SetObjectsToCollect(uint uiFilter);
-        uint GetObjectsToCollect();
-        void SetStartTime(DateTime time);
-        DateTime GetStartTime();
-        bool SetPassword(string strPassword);
-        bool Collect(string sPackagePathName);
-        bool CancelCollection();
-        void RegisterDelegateProgressCallback(CallbackProgress delProgress);
-        void RegisterDelegateCompletionCallback(CallbackComplete delCompletion);
-        void Cleanup();
-        void KeepLoggingChange();
-    }
-
-    // Callbacks
-    public delegate void CallbackProgress(string strEntry, string strSaved);
-    public delegate void CallbackComplete(string strPackageResult, uint uiObjResult);
-
     // Export
     public class CSyleTra : ISyleTra
     {
@@ -483,7 +464,7 @@ namespace SyleTra
                     {
                         // Reported per block of bytes read, so the same entry can be reported many
                         // times.
-                        m_delProgress.BeginInvoke(e.CurrentEntry.LocalFileName, e.CurrentEntry.FileName, null, null);
+                        m_delProgress.BeginInvoke(e.CurrentEntry.FileName, e.ArchiveName, null, null);
                     }
                     break;
                 case ZipProgressEventType.Saving_Completed:
@@ -846,5 +827,100 @@ namespace SyleTra
             RegFileName = "DUN";
         }
     }//end of class CColItemDunSettings
+    internal sealed class CColItemMSILogs : CColItemTempFile
+    {
+        public CColItemMSILogs(
+            ref ZipFile zipPackage,
+            ref CallbackProgress delProgress,
+            ref DateTime timeStart) :
+            base(ref zipPackage, ref delProgress, ref timeStart,
+            CSyleTraDefines.cSWObjMSI)
+        {
+            ArchiveFolder = "MSI";
+            SourceFilter = "MSI*.log";
+            // Windows Installer logs are collected in place, like the BinUpdater logs.
+            RemoveTempFile = false;
+        }
+    }//end of class CColItemMSILogs
+    internal sealed class CColItemDriverInstallLogs : CColItemTempFile
+    {
+        public CColItemDriverInstallLogs(
+            ref ZipFile zipPackage,
+            ref CallbackProgress delProgress,
+            ref DateTime timeStart) :
+            base(ref zipPackage, ref delProgress, ref timeStart,
+            CSyleTraDefines.cSWObjDrvInst)
+        {
+            ArchiveFolder = "Driver Install";
+            SourceFilter = "drvinst*.log";
+            RemoveTempFile = false;
+        }
+    }//end of class CColItemDriverInstallLogs
+    internal sealed class CColItemSystemCrashDump : CColItemFolder
+    {
+        public CColItemSystemCrashDump(
+            ref ZipFile zipPackage,
+            ref CallbackProgress delProgress,
+            ref DateTime timeStart) :
+            base(ref zipPackage, ref delProgress, ref timeStart,
+            CSyleTraDefines.cSWObjSysCrash)
+        {
+            ArchiveFolder = "System Crash Dump";
+        }
+        public override uint Collect()
+        {
+            uint uiCollected = 0;
+            string strWinDir = Environment.ExpandEnvironmentVariables("%WinDir%");
+            SourceFolder = Path.Combine(strWinDir, "Minidump");
+            SourceFilter = "*.dmp";
+            uiCollected |= base.Collect();
+            SourceFolder = strWinDir;
+            SourceFilter = "MEMORY.DMP";
+            uiCollected |= base.Collect();
+            return uiCollected;
+        }//end of Collect
+    }//end of class CColItemSystemCrashDump
+    internal sealed class CColItemWERLogs : CColItemFolder
+    {
+        public CColItemWERLogs(
+            ref ZipFile zipPackage,
+            ref CallbackProgress delProgress,
+            ref DateTime timeStart) :
+            base(ref zipPackage, ref delProgress, ref timeStart,
+            CSyleTraDefines.cSWObjWer)
+        {
+            ArchiveFolder = "WER";
+            SourceFolder = Path.Combine(
+                Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData),
+                "Microsoft\\Windows\\WER");
+            // A report folder is taken only when its Report.wer is valid.
+            SignatureFile = "Report.wer";
+            FileSearchOption = SearchOption.AllDirectories;
+        }
+    }//end of class CColItemWERLogs
+    internal sealed class CColItemSetupApiLogs : CColItemFolder
+    {
+        public CColItemSetupApiLogs(
+            ref ZipFile zipPackage,
+            ref CallbackProgress delProgress,
+            ref DateTime timeStart) :
+            base(ref zipPackage, ref delProgress, ref timeStart,
+            CSyleTraDefines.cSWObjSetupApi)
+        {
+            SourceFilter = "setupapi*.log";
+        }
+        public override uint Collect()
+        {
+            uint uiCollected = 0;
+            string strWinDir = Environment.ExpandEnvironmentVariables("%WinDir%");
+            ArchiveFolder = "SetupAPI\\inf";
+            SourceFolder = Path.Combine(strWinDir, "inf");
+            uiCollected |= base.Collect();
+            ArchiveFolder = "SetupAPI";
+            SourceFolder = strWinDir;
+            uiCollected |= base.Collect();
+            return uiCollected;
+        }//end of Collect
+    }//end of class CColItemSetupApiLogs
     // Class objects end
 }//end of namespace SyleTra
