@@ -120,3 +120,85 @@ uint32_t StopTraceW(uint64_t handle, const uint16_t *name, void *props)
     pthread_mutex_unlock(&lock);
     return s ? 0 : ERROR_WMI_INSTANCE_NOT_FOUND;
 }
+
+/* ---- user32: system menus ---- */
+
+#define MF_CHECKED 0x8
+#define MF_BYPOSITION 0x400
+#define MAX_ITEMS 64
+
+struct item { uintptr_t id; uint32_t flags; char text[256]; uintptr_t unchecked_bitmap, checked_bitmap; };
+struct menu { uintptr_t window; int count; struct item items[MAX_ITEMS]; };
+static struct menu menus[MAX_ENTRIES];
+
+static struct item *find_item(struct menu *menu, uint32_t position, uint32_t flags)
+{
+    if (!menu) return NULL;
+    if (flags & MF_BYPOSITION) return position < (uint32_t)menu->count ? &menu->items[position] : NULL;
+    for (int i = 0; i < menu->count; i++)
+        if (menu->items[i].id == position) return &menu->items[i];
+    return NULL;
+}
+
+/* The window's one menu; bRevert empties it and, as on Windows, returns NULL. */
+struct menu *GetSystemMenu(uintptr_t window, int32_t revert)
+{
+    struct menu *found = NULL, *free_slot = NULL;
+    pthread_mutex_lock(&lock);
+    for (int i = 0; i < MAX_ENTRIES && !found; i++) {
+        if (menus[i].window == window) found = &menus[i];
+        else if (!menus[i].window && !free_slot) free_slot = &menus[i];
+    }
+    if (!found && free_slot) {
+        found = free_slot;
+        found->window = window;
+    }
+    if (found && revert) {
+        found->count = 0;
+        found = NULL;
+    }
+    pthread_mutex_unlock(&lock);
+    return found;
+}
+
+int32_t AppendMenuW(struct menu *menu, uint32_t flags, uintptr_t id, const uint16_t *text)
+{
+    int32_t appended = 0;
+    pthread_mutex_lock(&lock);
+    if (menu && menu->count < MAX_ITEMS) {
+        struct item *item = &menu->items[menu->count++];
+        memset(item, 0, sizeof *item);
+        item->id = id;
+        item->flags = flags;
+        narrow(text, item->text, sizeof item->text);
+        appended = 1;
+    }
+    pthread_mutex_unlock(&lock);
+    return appended;
+}
+
+/* Returns the previous check state, or -1 when there is no such item. */
+int32_t CheckMenuItem(struct menu *menu, uint32_t position, uint32_t flags)
+{
+    int32_t previous = -1;
+    pthread_mutex_lock(&lock);
+    struct item *item = find_item(menu, position, flags);
+    if (item) {
+        previous = item->flags & MF_CHECKED;
+        item->flags = (item->flags & ~MF_CHECKED) | (flags & MF_CHECKED);
+    }
+    pthread_mutex_unlock(&lock);
+    return previous;
+}
+
+int32_t SetMenuItemBitmaps(struct menu *menu, uint32_t position, uint32_t flags, uintptr_t unchecked_bitmap, uintptr_t checked_bitmap)
+{
+    pthread_mutex_lock(&lock);
+    struct item *item = find_item(menu, position, flags);
+    if (item) {
+        item->unchecked_bitmap = unchecked_bitmap;
+        item->checked_bitmap = checked_bitmap;
+    }
+    pthread_mutex_unlock(&lock);
+    return item != NULL;
+}

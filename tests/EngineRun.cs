@@ -65,6 +65,21 @@ namespace Tests
                 return zip.EntryFileNames.ToArray();
         }
 
+        public static readonly string WatcherLogs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalsanix Wireless", "Logs");
+
+        /// <summary>
+        /// A Watcher log of random bytes, large enough that saving the package takes a while.
+        /// </summary>
+        public static string WriteLargeWatcherLog()
+        {
+            byte[] data = new byte[40 << 20];
+            new Random(1).NextBytes(data);
+            string path = Path.Combine(WatcherLogs, Guid.NewGuid().ToString("N") + ".log");
+            Directory.CreateDirectory(WatcherLogs);
+            File.WriteAllBytes(path, data);
+            return path;
+        }
+
         public static string NewFolder()
         {
             string folder = Path.Combine(Path.GetTempPath(), "telvofen-tests", Guid.NewGuid().ToString("N"));

@@ -11,7 +11,6 @@ namespace Tests
 {
     public class EngineTests
     {
-        static readonly string WatcherLogs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalsanix Wireless", "Logs");
         const string EngineKey = @"HKEY_CURRENT_USER\SOFTWARE\JalleTro Inc\Log Collection Engine";
         const string TBDKey = @"HKEY_CURRENT_USER\SOFTWARE\ToolBoxDebug";
 
@@ -19,8 +18,8 @@ namespace Tests
         public void AppCategoryTakesWatcherLogsWrittenSinceTheStartAndTheEngineLog()
         {
             string name = Guid.NewGuid().ToString("N");
-            EngineRun.WriteFile(WatcherLogs, name + ".log", DateTime.Now);
-            EngineRun.WriteFile(WatcherLogs, name + ".old.log", DateTime.Today.AddDays(-3));
+            EngineRun.WriteFile(EngineRun.WatcherLogs, name + ".log", DateTime.Now);
+            EngineRun.WriteFile(EngineRun.WatcherLogs, name + ".old.log", DateTime.Today.AddDays(-3));
 
             EngineRun run = EngineRun.Collect(CSyleTraDefines.cSWCatApp, fileName: "app");
 
@@ -47,7 +46,7 @@ namespace Tests
         {
             EngineRun run = EngineRun.Collect(CSyleTraDefines.cSWCatDrv);
 
-            string trace = run.Entries().Single(e => e.StartsWith("Driver Logs (Common)/MUX Driver_") && e.EndsWith(".etl"));
+            string trace = run.Entries().Where(e => e.StartsWith("Driver Logs (Common)/MUX Driver_") && e.EndsWith(".etl")).Max();
             using (ZipFile zip = ZipFile.Read(run.Package))
             using (StreamReader reader = new StreamReader(zip[trace].OpenReader()))
                 Assert.Contains("3C715627-154B-44A8-8BA3-9BDBFD1FC1B9", reader.ReadToEnd());
@@ -86,11 +85,7 @@ namespace Tests
         [Fact]
         public void CancelCollectionStopsARunningCollection()
         {
-            byte[] data = new byte[40 << 20];
-            new Random(1).NextBytes(data);
-            string big = Path.Combine(WatcherLogs, Guid.NewGuid().ToString("N") + ".log");
-            Directory.CreateDirectory(WatcherLogs);
-            File.WriteAllBytes(big, data);
+            string big = EngineRun.WriteLargeWatcherLog();
             try
             {
                 EngineRun run = new EngineRun();

@@ -1,6 +1,6 @@
 using System;
 
-namespace TelvoFen
+namespace SyleTra
 {
     interface ICallback
     {

@@ -26,3 +26,47 @@ namespace TelvoFen
         Shield = 77,
     }
 }
+
+namespace TelvoFen
+{
+    using System.Drawing;
+    using System.Runtime.InteropServices;
+
+    public static class StockIcon
+    {
+        [StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
+        private struct SHSTOCKICONINFO
+        {
+            public uint cbSize;
+            public IntPtr hIcon;
+            public int iSysImageIndex;
+            public int iIcon;
+            [MarshalAs(UnmanagedType.ByValTStr, SizeConst = 260)]
+            public string szPath;
+        }
+
+        [DllImport("shell32.dll")]
+        private static extern int SHGetStockIconInfo(StockIconIdentifier siid, StockIconOptions uFlags, ref SHSTOCKICONINFO psii);
+
+        [DllImport("user32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
+
+        /// <summary>
+        /// The stock icon as a bitmap; throws when the shell cannot give it.
+        /// </summary>
+        public static Bitmap GetBitmapSource(StockIconIdentifier identifier, StockIconOptions flags)
+        {
+            SHSTOCKICONINFO info = new SHSTOCKICONINFO();
+            info.cbSize = (uint)Marshal.SizeOf(typeof(SHSTOCKICONINFO));
+            Marshal.ThrowExceptionForHR(SHGetStockIconInfo(identifier, flags | StockIconOptions.Handle, ref info));
+            try
+            {
+                return Icon.FromHandle(info.hIcon).ToBitmap();
+            }
+            finally
+            {
+                DestroyIcon(info.hIcon);
+            }
+        }
+    }
+}

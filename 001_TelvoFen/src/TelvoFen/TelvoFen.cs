@@ -141,7 +141,11 @@ namespace TelvoFen
         /// <param name="sender"></param>
         /// <param name="e"></param>
         private void TelvoFen_Load(object sender, EventArgs e)
-        {                                          
+        {
+            // Mono raises Load again whenever the handle is recreated, as Minimize does by
+            // changing ShowInTaskbar; the form and its engine are set up once.
+            if (m_SetCompletionDelegate != null)
+                return;
             // Set the location of the form.
             try
             {
