@@ -65,6 +65,20 @@ namespace Tests
                 return zip.EntryFileNames.ToArray();
         }
 
+        /// <summary>
+        /// The text of one entry of the package, or null when the package has no such entry.
+        /// </summary>
+        public string Read(string entry)
+        {
+            using (ZipFile zip = ZipFile.Read(Package))
+            {
+                if (!zip.ContainsEntry(entry))
+                    return null;
+                using (StreamReader reader = new StreamReader(zip[entry].OpenReader()))
+                    return reader.ReadToEnd();
+            }
+        }
+
         public static readonly string WatcherLogs = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalsanix Wireless", "Logs");
 
         /// <summary>

@@ -47,9 +47,7 @@ namespace Tests
             EngineRun run = EngineRun.Collect(CSyleTraDefines.cSWCatDrv);
 
             string trace = run.Entries().Where(e => e.StartsWith("Driver Logs (Common)/MUX Driver_") && e.EndsWith(".etl")).Max();
-            using (ZipFile zip = ZipFile.Read(run.Package))
-            using (StreamReader reader = new StreamReader(zip[trace].OpenReader()))
-                Assert.Contains("3C715627-154B-44A8-8BA3-9BDBFD1FC1B9", reader.ReadToEnd());
+            Assert.Contains("3C715627-154B-44A8-8BA3-9BDBFD1FC1B9", run.Read(trace));
             Assert.NotEqual(0u, run.Collected & CSyleTraDefines.cSWObjDrv);
         }
 
