@@ -20,6 +20,8 @@ namespace Tests
             string name = Guid.NewGuid().ToString("N");
             EngineRun.WriteFile(EngineRun.WatcherLogs, name + ".log", DateTime.Now);
             EngineRun.WriteFile(EngineRun.WatcherLogs, name + ".old.log", DateTime.Today.AddDays(-3));
+            // The engine points the crash dumps of its programs at LocalDumps' default folder.
+            string dump = EngineRun.WriteFile(Path.Combine(Environment.GetEnvironmentVariable("LOCALAPPDATA"), "CrashDumps"), "watcher.exe." + name + ".dmp", DateTime.Now);
 
             EngineRun run = EngineRun.Collect(CSyleTraDefines.cSWCatApp, fileName: "app");
 
@@ -27,8 +29,10 @@ namespace Tests
             string[] entries = run.Entries();
             Assert.Contains("Watcher/" + name + ".log", entries);
             Assert.DoesNotContain("Watcher/" + name + ".old.log", entries);
+            Assert.Contains("SW App Crash Dump/watcher.exe/watcher.exe." + name + ".dmp", entries);
             Assert.Contains("Engine Log/SWCollectorEngine.log", entries);
-            Assert.Equal(CSyleTraDefines.cSWObjApp | CSyleTraDefines.cSWObjColEngLog, run.Collected & (CSyleTraDefines.cSWObjApp | CSyleTraDefines.cSWObjColEngLog));
+            Assert.Equal(CSyleTraDefines.cSWObjApp | CSyleTraDefines.cSWObjAppCrash | CSyleTraDefines.cSWObjColEngLog, run.Collected & (CSyleTraDefines.cSWObjApp | CSyleTraDefines.cSWObjAppCrash | CSyleTraDefines.cSWObjColEngLog));
+            File.Delete(dump);
         }
 
         [Fact]

@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.Linq;
 using System.Reflection;
+using System.Runtime.InteropServices;
 using System.Threading;
 using System.Windows.Forms;
 using Xunit;
@@ -58,6 +59,21 @@ namespace Tests
             Message m = Message.Create(Form.Handle, 0x112, (IntPtr)id, IntPtr.Zero);
             Call("WndProc", m);
             Pump(100);
+        }
+
+        [DllImport("libwinstub.so")]
+        static extern IntPtr GetSystemMenu(IntPtr hWnd, bool bRevert);
+
+        [DllImport("libwinstub.so")]
+        static extern int CheckMenuItem(IntPtr hMenu, int id, int check);
+
+        /// <summary>
+        /// Checks (8) or unchecks (0) a system menu item, returning its previous state, or -1 when
+        /// the menu has no such item.
+        /// </summary>
+        public int CheckMenuItem(int id, int check)
+        {
+            return CheckMenuItem(GetSystemMenu(Form.Handle, false), id, check);
         }
 
         public string Status { get { return Get<StatusStrip>("statusStrip").Items[0].Text; } }

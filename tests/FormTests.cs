@@ -48,6 +48,10 @@ namespace Tests
                 Assert.True(run.Get<Button>("buttonCollect").Enabled);
                 Assert.False(run.Get<Button>("buttonCancel").Enabled);
                 Assert.Equal(path, Registry.GetValue(AppKey, "MRU", null));
+
+                run.Click("buttonCollect");
+                Assert.Equal(new[] { "Log Collector", "Confirm Save As" }, run.Dialogs);
+                Assert.False(run.Get<Button>("buttonCancel").Enabled);
             }
         }
 
@@ -182,6 +186,21 @@ namespace Tests
             }
         }
 
+        /// <summary>
+        /// Run as administrator is offered only to others (the tests run as root), and Help only
+        /// when its file exists.
+        /// </summary>
+        [Fact]
+        public void TheSystemMenuOffersAboutButNeitherRunAsForAnAdministratorNorHelpWithoutItsFile()
+        {
+            using (FormRun run = new FormRun("/tmp/p.zip"))
+            {
+                Assert.Equal(0, run.CheckMenuItem(256, 0));
+                Assert.Equal(-1, run.CheckMenuItem(257, 0));
+                Assert.Equal(-1, run.CheckMenuItem(259, 0));
+            }
+        }
+
         [Fact]
         public void TheAboutCommandShowsTheAboutBox()
         {
@@ -198,7 +217,9 @@ namespace Tests
             Registry.SetValue(AppKey, "RestoreLogLevel", 1);
             using (FormRun run = new FormRun("/tmp/p.zip"))
             {
+                Assert.Equal(8, run.CheckMenuItem(258, 8));
                 run.SysCommand(258);
+                Assert.Equal(0, run.CheckMenuItem(258, 0));
                 Assert.Equal(new[] { "Log Collector" }, run.Dialogs);
                 run.SysCommand(258);
                 run.SysCommand(258);
