@@ -106,6 +106,7 @@ namespace Tests
             {
                 Assert.Equal(@"C:\logs\a.zip", run.Call("CleanupPath", @"C:\\\logs  \\a.zip"));
                 Assert.Equal("/tmp/a b.zip", run.Call("CleanupPath", "/tmp/a b.zip"));
+                Assert.Equal(@"\\server\share\a.zip", run.Call("CleanupPath", @"\\server\\share \a.zip"));
             }
         }
 

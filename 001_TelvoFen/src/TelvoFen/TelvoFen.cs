@@ -57,6 +57,12 @@ namespace TelvoFen
         /// Limits the restore warning to once per run.
         /// </summary>
         bool m_bRestoreWarned = false;
+        /// <summary>
+        /// Warning tips, and the system menu bitmaps, made once and reused each time the window
+        /// handle and its system menu are recreated.
+        /// </summary>
+        ToolTip m_ToolTip;
+        IntPtr m_hShieldBitmap, m_hShieldSelectedBitmap, m_hAboutBitmap;
 
         #endregion
 
@@ -71,6 +77,7 @@ namespace TelvoFen
         public TelvoFen(ref string strFile, uint nFilter, ref DateTime dtFilter, bool bSilent)
         {
             InitializeComponent();
+            m_ToolTip = new ToolTip(components);
             helpProvider.HelpNamespace = HelpFileFullPath;    
             // Layout direction follows the UI culture, for both the form and the picker.
             dateTimePicker.RightToLeft = this.RightToLeft = System.Globalization.CultureInfo.CurrentUICulture.TextInfo.IsRightToLeft ? RightToLeft.Yes : RightToLeft.No;
@@ -296,8 +303,16 @@ namespace TelvoFen
                     {
                         // If the shield bitmaps cannot be obtained, the entry stays without an
                         // icon.
-                        sysMenu.SetMenuItemBitmaps(m_RunAsID, StockIcon.GetBitmapSource(StockIconIdentifier.Shield, StockIconOptions.Small).GetHbitmap(),
-                                                              StockIcon.GetBitmapSource(StockIconIdentifier.Shield, StockIconOptions.Small | StockIconOptions.Selected).GetHbitmap());
+                        if (m_hShieldBitmap == IntPtr.Zero)
+                        {
+                            using (Bitmap bitmap = StockIcon.GetBitmapSource(StockIconIdentifier.Shield, StockIconOptions.Small))
+                            using (Bitmap selected = StockIcon.GetBitmapSource(StockIconIdentifier.Shield, StockIconOptions.Small | StockIconOptions.Selected))
+                            {
+                                m_hShieldSelectedBitmap = selected.GetHbitmap();
+                                m_hShieldBitmap = bitmap.GetHbitmap();
+                            }
+                        }
+                        sysMenu.SetMenuItemBitmaps(m_RunAsID, m_hShieldBitmap, m_hShieldSelectedBitmap);
                     }
                     catch (Exception) { }
                 }
@@ -311,9 +326,16 @@ namespace TelvoFen
                 
                 sysMenu.AppendMenu(m_AboutID, GetString("IDS_ABOUT_MENU"));
 
-                Icon sysIcon = new Icon(this.Icon, 16, 16);
-                sysMenu.SetMenuItemBitmaps(m_AboutID, sysIcon.ToBitmap().GetHbitmap(),
-                                                      sysIcon.ToBitmap().GetHbitmap()); // Check bitmap
+                if (m_hAboutBitmap == IntPtr.Zero)
+                {
+                    using (Icon sysIcon = new Icon(this.Icon, 16, 16))
+                    using (Bitmap bitmap = sysIcon.ToBitmap())
+                    {
+                        m_hAboutBitmap = bitmap.GetHbitmap();
+                    }
+                }
+                sysMenu.SetMenuItemBitmaps(m_AboutID, m_hAboutBitmap,
+                                                      m_hAboutBitmap); // Check bitmap
             }
             catch (NoSystemMenuException) { }            
         }        
@@ -377,11 +399,10 @@ namespace TelvoFen
         {
             string toolTip = GetString(strID);
             toolStripStatusLabel.Text = toolTip;
-            // A new ToolTip is created per call. The tip shows for 2000 ms, and its text also goes
-            // to the status bar.
-            ToolTip tt = new ToolTip();
-            tt.SetToolTip(control, toolTip);
-            tt.Show(toolTip, control, 2000);
+            // One ToolTip, made with the form, serves every call. The tip shows for 2000 ms, and its
+            // text also goes to the status bar.
+            m_ToolTip.SetToolTip(control, toolTip);
+            m_ToolTip.Show(toolTip, control, 2000);
         }
 
         /// <summary>
@@ -880,10 +901,11 @@ namespace TelvoFen
         private string CleanupPath(string strPath)
         {
             // Each replacement repeats until no match is left. Example: "C:\\\logs \a.zip" becomes
-            // "C:\logs\a.zip".
+            // "C:\logs\a.zip". The leading double backslash of a network path stays.
+            bool bNetworkPath = strPath.StartsWith("\\\\");
             strPath = ReplaceString(strPath, "\\\\", "\\");
             strPath = ReplaceString(strPath, " \\", "\\");
-            return strPath;
+            return bNetworkPath ? "\\" + strPath : strPath;
         }
 
         /// <summary>
@@ -914,9 +936,9 @@ namespace TelvoFen
         private void dateTimePicker_ValueChanged(object sender, EventArgs e)
         {
             StatusText = null;
-            // Future dates are reset to today. That assignment fires this handler again, and the
-            // second pass passes the check.
-            if (dateTimePicker.Value > DateTime.Today)
+            // Future dates are reset to today; any time during today counts as today. That
+            // assignment fires this handler again, and the second pass passes the check.
+            if (dateTimePicker.Value.Date > DateTime.Today)
             {
                 ShowToolTip(dateTimePicker, "IDS_FUTURE_DATE");
                 dateTimePicker.Value = DateTime.Today;
