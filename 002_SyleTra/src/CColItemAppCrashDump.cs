@@ -33,6 +33,10 @@ namespace SyleTra
                 // IntPtr.Size is 8 in a 64-bit process.
                 uiDumpCnt = Collect((IntPtr.Size == 8) ? AppCrashDumpRegKeySW64 : AppCrashDumpRegKeySW32, ref key, ref strDefDumpFolder);
                 uiTotalDumpCnt |= uiDumpCnt;
+                if (key != null)
+                {
+                    key.Close();
+                }
                 key = null;
             }
             catch (Exception exc)
@@ -55,7 +59,10 @@ namespace SyleTra
                 {
                     // A per-executable DumpFolder overrides the global one. If neither is set,
                     // that executable is skipped through the exception.
-                    SourceFolder = GetRegValue(key.OpenSubKey(strExeName), DumpFolderRegValName);
+                    using (RegistryKey exeKey = key.OpenSubKey(strExeName))
+                    {
+                        SourceFolder = GetRegValue(exeKey, DumpFolderRegValName);
+                    }
                     if (SourceFolder.Length == 0)
                     {
                         SourceFolder = strGlobalDumpFolder;
@@ -87,9 +94,10 @@ namespace SyleTra
         {
             Console.WriteLine("Enabling Watcher application crash dump");
 
+            RegistryKey key = null;
             try
             {
-                RegistryKey key = Registry.LocalMachine.CreateSubKey(AppCrashDumpRegKeyRoot);
+                key = Registry.LocalMachine.CreateSubKey(AppCrashDumpRegKeyRoot);
                 if (key.GetValue(DumpTypeRegValName) == null)
                 {
                     // Only written when absent, so any existing DumpType or DumpCount setting is
@@ -104,19 +112,30 @@ namespace SyleTra
                 foreach (string strKey in AppCrashDumpRegKeySW)
                 {
                     Console.WriteLine("Creating application crash dump key '{0}'", strKey);
-                    CheckDumpFolder(key.CreateSubKey(strKey));
+                    using (RegistryKey exeKey = key.CreateSubKey(strKey))
+                    {
+                        CheckDumpFolder(exeKey);
+                    }
                 }   //foreach filename
 
                 foreach (string strKey in (IntPtr.Size==8)?AppCrashDumpRegKeySW64:AppCrashDumpRegKeySW32)
                 {
                     Console.WriteLine("Creating application crash dump key '{0}'", strKey);
-                    CheckDumpFolder(key.CreateSubKey(strKey));
+                    using (RegistryKey exeKey = key.CreateSubKey(strKey))
+                    {
+                        CheckDumpFolder(exeKey);
+                    }
                 }   //foreach filename
+                key.Close();
                 key = null;
             }
             catch(Exception exc)
             {
                 Console.WriteLine(exc.Message);
+                if (key != null)
+                {
+                    key.Close();
+                }
                 return false;
             }   //try
             return true;

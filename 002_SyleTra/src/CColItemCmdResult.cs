@@ -22,9 +22,10 @@ namespace SyleTra
         public override uint Collect()
         {
             int iPID = 0;
+            Process p = null;
             try
             {
-                Process p = new Process();
+                p = new Process();
                 p.StartInfo = new ProcessStartInfo(CmdName);
                 // Redirecting standard output requires UseShellExecute to be false.
                 p.StartInfo.UseShellExecute = false;
@@ -33,6 +34,9 @@ namespace SyleTra
                 Console.WriteLine("Executing {0} {1}", CmdName, Arguments);
                 if (p.Start()) //execute the command
                 {
+                    // The PID is kept while the output is read and while waiting, so the catch
+                    // block kills the child only if the failure happens mid-run.
+                    iPID = p.Id;
                     if (RedirectOutput)
                     {
                         // All output is read before WaitForExit. Waiting first could stall once
@@ -43,9 +47,6 @@ namespace SyleTra
                         strwriter.Close();
                         strwriter = null;
                     }
-                    // The PID is kept only while waiting, so the catch block kills the child only
-                    // if the failure happens mid-run.
-                    iPID = p.Id;
                     p.WaitForExit();
                     iPID = 0;
                     // The file must be newer than ColStartTime to pass ValidateFile. A freshly
@@ -68,6 +69,13 @@ namespace SyleTra
                         Console.WriteLine(exc1.Message);
                         Console.WriteLine(exc1.StackTrace);
                     }
+                }
+            }
+            finally
+            {
+                if (p != null)
+                {
+                    p.Dispose();
                 }
             }
             return 0;

@@ -32,7 +32,7 @@ namespace SyleTra
 
         public override uint Collect()
         {
-            StreamWriter sw;
+            StreamWriter sw = null;
 
             try
             {
@@ -92,6 +92,10 @@ namespace SyleTra
             {
                 Console.WriteLine(e.Message);
                 Console.WriteLine(e.StackTrace);
+                if (sw != null)
+                {
+                    sw.Close();
+                }
                 return 0;
             }
         }

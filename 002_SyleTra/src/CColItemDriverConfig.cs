@@ -27,6 +27,7 @@ namespace SyleTra
                 // A failure here or in any export ends the loop, and the bits gathered so far are
                 // returned.
                 string[] arrServices = key.GetSubKeyNames();
+                key.Close();
                 foreach (string driver in arrServices)
                 {
                     if (driver.ToLower().StartsWith("sw"))    //Select key starting with sw

@@ -17,7 +17,10 @@ namespace SyleTra
 			SourceFilter = "MSInfo32.nfo";
 			// Uses the path stored in the registry when present. Otherwise it relies on the
 			// executable being found on the search path.
-			CmdName = GetRegValue(Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Shared Tools\\MSInfo"), "Path");
+			using (RegistryKey key = Registry.LocalMachine.OpenSubKey("SOFTWARE\\Microsoft\\Shared Tools\\MSInfo"))
+			{
+				CmdName = GetRegValue(key, "Path");
+			}
             if (CmdName.Length == 0)
             {
                 CmdName = "msinfo32.exe";

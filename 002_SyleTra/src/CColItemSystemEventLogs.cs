@@ -25,23 +25,26 @@ namespace SyleTra
         }
         private uint Collect(string strLogName, string strFileName)
         {
+            StreamWriter strwriter = null;
             try
             {
                 // SourceFilter doubles as the output file name and the collection filter, so it
                 // must be set before SourceFilterPath is used.
                 SourceFilter = strFileName;
-                StreamWriter strwriter = new StreamWriter(SourceFilterPath);
+                strwriter = new StreamWriter(SourceFilterPath);
                 strwriter.WriteLine(strLogName + " Event Log");
                 strwriter.WriteLine();
-                EventLog eventLog = new EventLog(strLogName);
-                foreach (EventLogEntry entry in eventLog.Entries)
+                using (EventLog eventLog = new EventLog(strLogName))
                 {
-                    // Unlike ValidateFile, this comparison is inclusive of the start time.
-                    if (entry.TimeGenerated >= ColStartTime)
+                    foreach (EventLogEntry entry in eventLog.Entries)
                     {
-                        strwriter.WriteLine("Date: {0}\tSource: {1}\tCategory: {2}\tType: {3}\tEvent ID: {4}\tUser: {5}\tComputer: {6}\tDescription: {7}",
-                                            new object[] { entry.TimeGenerated, entry.Source, entry.Category, entry.EntryType,
-                                                           entry.InstanceId, entry.UserName, entry.MachineName, entry.Message });
+                        // Unlike ValidateFile, this comparison is inclusive of the start time.
+                        if (entry.TimeGenerated >= ColStartTime)
+                        {
+                            strwriter.WriteLine("Date: {0}\tSource: {1}\tCategory: {2}\tType: {3}\tEvent ID: {4}\tUser: {5}\tComputer: {6}\tDescription: {7}",
+                                                new object[] { entry.TimeGenerated, entry.Source, entry.Category, entry.EntryType,
+                                                               entry.InstanceId, entry.UserName, entry.MachineName, entry.Message });
+                        }
                     }
                 }
                 strwriter.Flush();
@@ -55,6 +58,10 @@ namespace SyleTra
             {
                 Console.WriteLine(exc.Message);
                 Console.WriteLine(exc.StackTrace);
+                if (strwriter != null)
+                {
+                    strwriter.Close();
+                }
             }
             return 0;
         }

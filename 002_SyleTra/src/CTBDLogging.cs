@@ -140,6 +140,7 @@ namespace SyleTra
             if (rkCurrentUserTBD != null)
             {
                 m_eBackupCode = BackupCode.eTBDNeedRestore;
+                rkCurrentUserTBD.Close();
             }
             else
             {
@@ -237,6 +238,7 @@ namespace SyleTra
                 {
                     SetMaxLoggingKey(rkTBD, strSubKey, false);
                 }
+                rkTBD.Close();
 
                 Console.WriteLine("Set TBD for maximum logging");
             }
@@ -272,6 +274,7 @@ namespace SyleTra
             {
                 rkBinUpdater.SetValue("TBCT_READ", 0x0, RegistryValueKind.DWord);
             }
+            rkBinUpdater.Close();
         }
 
         private void SetCommonValues(RegistryKey key, bool bLevelTrace)
@@ -292,12 +295,14 @@ namespace SyleTra
         {
 
             //Create new key
-            RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName);
-
-            //Open the sourceKey we are copying from
-            RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy);
-
-            RecurseCopyKey(sourceKey, destinationKey);
+            using (RegistryKey destinationKey = parentKey.CreateSubKey(newKeyName))
+            {
+                //Open the sourceKey we are copying from
+                using (RegistryKey sourceKey = parentKey.OpenSubKey(keyNameToCopy))
+                {
+                    RecurseCopyKey(sourceKey, destinationKey);
+                }
+            }
 
             return true;
         }
@@ -310,7 +315,8 @@ namespace SyleTra
             //copy all the values
             foreach (string valueName in sourceKey.GetValueNames())
             {
-                object objValue = sourceKey.GetValue(valueName);
+                // Read unexpanded, so an expandable string is copied as it was written.
+                object objValue = sourceKey.GetValue(valueName, null, RegistryValueOptions.DoNotExpandEnvironmentNames);
                 RegistryValueKind valKind = sourceKey.GetValueKind(valueName);
                 destinationKey.SetValue(valueName, objValue, valKind);
             }
@@ -318,10 +324,14 @@ namespace SyleTra
             foreach (string sourceSubKeyName in sourceKey.GetSubKeyNames())
             {
                 //Get the source subkey
-                RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName);
-                //Create the destination subkey
-                RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName);
-                RecurseCopyKey(sourceSubKey, destSubKey);
+                using (RegistryKey sourceSubKey = sourceKey.OpenSubKey(sourceSubKeyName))
+                {
+                    //Create the destination subkey
+                    using (RegistryKey destSubKey = destinationKey.CreateSubKey(sourceSubKeyName))
+                    {
+                        RecurseCopyKey(sourceSubKey, destSubKey);
+                    }
+                }
             }
         }
     }

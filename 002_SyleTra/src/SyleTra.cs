@@ -611,13 +611,14 @@ namespace SyleTra
         public override uint Collect()
         {
             uint uiCollected;
+            StreamWriter sw = null;
             try
             {
                 #region Process list to file
                 Process[] processes = Process.GetProcesses();
                 // The list is written to a temporary file that the base class then adds to the
                 // package.
-                StreamWriter sw = new StreamWriter(SourceFilterPath);
+                sw = new StreamWriter(SourceFilterPath);
                 sw.WriteLine("Current Running Processes List");
                 foreach (Process p in processes)
                 {
@@ -675,6 +676,10 @@ namespace SyleTra
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
+                if (sw != null)
+                {
+                    sw.Close();
+                }
                 return 0;
             }
             return uiCollected;
@@ -732,6 +737,7 @@ namespace SyleTra
         }//end of CColItemDriverInfo
         public override uint Collect()
         {
+            StreamWriter sw = null;
             try
             {
                 DirectoryInfo di = new DirectoryInfo(
@@ -739,7 +745,7 @@ namespace SyleTra
                         Environment.GetFolderPath(Environment.SpecialFolder.System),
                         "drivers"));
                 #region Driver info to file
-                StreamWriter sw = new StreamWriter(SourceFilterPath);
+                sw = new StreamWriter(SourceFilterPath);
                 sw.WriteLine("JalleTro Device Driver Information");
                 sw.WriteLine();
                 // Two name patterns are checked, and only files whose description names the vendor
@@ -756,6 +762,10 @@ namespace SyleTra
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
+                if (sw != null)
+                {
+                    sw.Close();
+                }
             }
             return 0;
         }//end of Collect
