@@ -14,7 +14,7 @@ namespace SyleTra
         public CColItemAppCrashDump(ref ZipFile zipPackage
                                     , ref CallbackProgress delProgress
                                     , ref DateTime timeStart)
-            : base(ref zipPackage, ref delProgress, ref timeStart, 512u)
+            : base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjAppCrash)
         {
             FileSearchOption = SearchOption.AllDirectories;
         }

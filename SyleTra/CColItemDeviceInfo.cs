@@ -11,13 +11,10 @@ namespace SyleTra
 {
     sealed class CColItemDeviceInfo : CColItemTempFile
     {
-        /// <summary>
-        /// The last base argument is 524,288 (half of 1,048,576).
-        /// </summary>
         public CColItemDeviceInfo(ref ZipFile zipPackage,
                                   ref CallbackProgress delProgress,
                                   ref DateTime timeStart)
-            : base(ref zipPackage, ref delProgress, ref timeStart, 1048576 / 2)
+            : base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjDevInfo)
         {
             ArchiveFolder = "Device Info";
             SourceFilter = "DeviceInfo.txt";

@@ -12,7 +12,7 @@ namespace SyleTra
         public CColItemDriverConfig(ref Ionic.Zip.ZipFile zipPackage
                                         , ref CallbackProgress delProgress
                                         , ref DateTime timeStart)
-            : base(ref zipPackage, ref delProgress, ref timeStart, 262144u)
+            : base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjDrvCfg)
         {
             ArchiveFolder = "Driver Settings";
         }

@@ -10,7 +10,7 @@ namespace SyleTra
 		public CColItemIPConfig(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 8192u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjIPCfg)
 		{
 			ArchiveFolder = "IPConfig";
 			SourceFilter = "IPConfig.txt";

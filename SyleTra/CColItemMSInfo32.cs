@@ -11,7 +11,7 @@ namespace SyleTra
 		public CColItemMSInfo32(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 4096u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjOSInfo)
 		{
 			ArchiveFolder = "MSInfo32";
 			SourceFilter = "MSInfo32.nfo";

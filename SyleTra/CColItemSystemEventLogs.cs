@@ -13,14 +13,14 @@ namespace SyleTra
 		public CColItemSystemEventLogs(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 128u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjSysEvent)
 		{
 			ArchiveFolder = "System Event Log";
 		}
         public override uint Collect()
         {
-            // Both logs are always attempted. Each call returns either 128 or 0, so the OR is 128
-            // if either log produced a file.
+            // Both logs are always attempted. Each call returns either ObjItemMask or 0, so the OR is
+            // ObjItemMask if either log produced a file.
             return Collect("System", "SysEvent.log") | Collect("Application", "AppEvent.log");
         }
         private uint Collect(string strLogName, string strFileName)

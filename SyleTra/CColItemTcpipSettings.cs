@@ -11,7 +11,7 @@ namespace SyleTra
 		public CColItemTcpipSettings(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 65536u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjTcpip)
 		{
 			ArchiveFolder = "TCPIP Settings";
 			RegKey = "HKEY_LOCAL_MACHINE\\SYSTEM\\CurrentControlSet\\Services\\Tcpip";

@@ -11,7 +11,7 @@ namespace SyleTra
 		public CColItemWatcherConfig(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 32768u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjSWCfg)
 		{
 			ArchiveFolder = "Watcher Config";
 		}

@@ -11,7 +11,7 @@ namespace SyleTra
 		public CColItemWatcherLogs(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 1u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjApp)
 		{
 		}
         /// <summary>

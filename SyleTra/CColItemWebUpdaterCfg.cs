@@ -11,7 +11,7 @@ namespace SyleTra
 		public CColItemWebUpdaterCfg(ref Ionic.Zip.ZipFile zipPackage
 										, ref CallbackProgress delProgress
 										, ref DateTime timeStart)
-							: base(ref zipPackage, ref delProgress, ref timeStart, 4u)
+							: base(ref zipPackage, ref delProgress, ref timeStart, CSyleTraDefines.cSWObjWebUpt)
 		{
 			ArchiveFolder = "WebUpdater";
 		}

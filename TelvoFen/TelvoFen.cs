@@ -596,9 +596,7 @@ namespace TelvoFen
 
         protected override void WndProc(ref Message m)
         {
-            const int WM_SYSCOMMAND = 0x0112;
-                        
-            if (m.Msg == WM_SYSCOMMAND)
+            if (m.Msg == (int)WindowMessages.wmSysCommand)
             {
                 switch (m.WParam.ToInt32())
                 {
@@ -809,7 +807,7 @@ namespace TelvoFen
             // Items take successive bits from here, in the order they were added to
             // checkedListBox. Index 0 is 0x1000000 and index 3 is 0x8000000, so checking items 0
             // and 2 gives 0x5000000.
-            get { return 0x1000000; }
+            get { return SyleTra.CSyleTraDefines.cSWCatApp; }
         }
 
         private string AppKey
