@@ -27,12 +27,10 @@ namespace SyleTra
                 string strDefDumpFolder = GetRegValue(key, DumpFolderRegValName);
                 // The key is passed by ref but never reassigned inside. A missing LocalDumps key
                 // makes both calls return 0.
-                uint uiDumpCnt = Collect(AppCrashDumpRegKeySW, ref key, ref strDefDumpFolder);
-                uiTotalDumpCnt |= uiDumpCnt;
+                uiTotalDumpCnt |= Collect(AppCrashDumpRegKeySW, ref key, ref strDefDumpFolder);
                 // Only the driver executables matching this process's bitness are included.
                 // IntPtr.Size is 8 in a 64-bit process.
-                uiDumpCnt = Collect((IntPtr.Size == 8) ? AppCrashDumpRegKeySW64 : AppCrashDumpRegKeySW32, ref key, ref strDefDumpFolder);
-                uiTotalDumpCnt |= uiDumpCnt;
+                uiTotalDumpCnt |= Collect((IntPtr.Size == 8) ? AppCrashDumpRegKeySW64 : AppCrashDumpRegKeySW32, ref key, ref strDefDumpFolder);
                 if (key != null)
                 {
                     key.Close();

@@ -17,17 +17,16 @@ namespace SyleTra
 		}
         public override uint Collect()
         {
-            uint uiCollected1 = 0;
-            uint uiCollected2 = 0;
+            uint uiCollected = 0;
             SourceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalsanix Wireless\\WebUpdt");
             SourceFilter = "DeviceCache.xml";
             // SourceFolder and SourceFilter are overwritten between the two calls, so each
             // base.Collect must run before the next assignment.
-            uiCollected1 = base.Collect();
+            uiCollected |= base.Collect();
             SourceFolder = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData), "Jalsanix Wireless\\WebUpdt\\TRUUpdater\\tmp");
             SourceFilter = "Tmp.umf";
-            uiCollected2 = base.Collect();
-            return uiCollected1 | uiCollected2;
+            uiCollected |= base.Collect();
+            return uiCollected;
         }
 	}
 }//namespace SyleTra

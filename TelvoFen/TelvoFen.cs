@@ -662,8 +662,7 @@ namespace TelvoFen
             // thread waits until the UI has been updated.
             if (labelPackagePath.InvokeRequired)
             {
-                SetCompletionCallback d = m_SetCompletionDelegate;
-                this.Invoke(d, new object[] { strResult, uiResult });
+                this.Invoke(m_SetCompletionDelegate, new object[] { strResult, uiResult });
             }
             else
             {
@@ -689,8 +688,7 @@ namespace TelvoFen
         {
             if (labelPackagePath.InvokeRequired)
             {
-                SetProgressCallback d = m_SetProgressDelegate;
-                this.Invoke(d, new object[] { strStatus });
+                this.Invoke(m_SetProgressDelegate, new object[] { strStatus });
             }
             else
             {

@@ -32,7 +32,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
             {
                 // Stops any session already running under this name, so StartTrace can create it
                 // fresh. 4201 is among the statuses tolerated by the private StopTrace.
-                uint uiResult = StopTrace((ulong)0, _sessionName);
+                uint uiResult = StopTrace(0, _sessionName);
                 _bInitiallyStarted = !(uiResult == 4201);
             }
             finally
@@ -51,7 +51,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
             etp.WNode.ClientContext = (int)NativeMethods.ClientContext.Qpc;
             // Circular mode caps the file at MaximumFileSize, overwriting the oldest events.
             etp.LogFileMode = NativeMethods.EventTraceFileMode.Circular;
-            etp.MaximumFileSize = (uint)10; // in MB
+            etp.MaximumFileSize = 10; // in MB
             // The timestamp suffix gives each start a new file, e.g.
             // path\name_20240101_120000.etl.
             etp.LogFileName = _path + DateTime.Now.ToString("_yyyyMMdd_HHmmss") + ".etl";
@@ -86,7 +86,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
             }
             else
             {
-                StopTrace((ulong)0, _sessionName);
+                StopTrace(0, _sessionName);
             }
         }
         /// <summary>
@@ -95,7 +95,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
         /// <param name="sessionName">Name of the session.</param>
         internal static void StopTrace(string sessionName)
         {
-            StopTrace((ulong)0, sessionName);
+            StopTrace(0, sessionName);
         }
         /// <summary>
         /// Enables the trace.
@@ -145,7 +145,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
         {
             // Only a session holding a handle is disabled and stopped. Errors are ignored so
             // Cleanup never throws.
-            if (!_bInitiallyStarted && _handle != (ulong)0)
+            if (!_bInitiallyStarted && _handle != 0)
             {
                 try
                 {
