@@ -20,17 +20,17 @@ namespace SyleTra
         }
         public override uint Collect()
         {
-            uint uiTotalDumpCnt = 0;
+            uint uiCollected = 0;
             try
             {
                 RegistryKey key = Registry.LocalMachine.OpenSubKey(AppCrashDumpRegKeyRoot);
                 string strDefDumpFolder = GetRegValue(key, DumpFolderRegValName);
                 // The key is passed by ref but never reassigned inside. A missing LocalDumps key
                 // makes both calls return 0.
-                uiTotalDumpCnt |= Collect(AppCrashDumpRegKeySW, ref key, ref strDefDumpFolder);
+                uiCollected |= Collect(AppCrashDumpRegKeySW, ref key, ref strDefDumpFolder);
                 // Only the driver executables matching this process's bitness are included.
                 // IntPtr.Size is 8 in a 64-bit process.
-                uiTotalDumpCnt |= Collect((IntPtr.Size == 8) ? AppCrashDumpRegKeySW64 : AppCrashDumpRegKeySW32, ref key, ref strDefDumpFolder);
+                uiCollected |= Collect((IntPtr.Size == 8) ? AppCrashDumpRegKeySW64 : AppCrashDumpRegKeySW32, ref key, ref strDefDumpFolder);
                 if (key != null)
                 {
                     key.Close();
@@ -42,14 +42,14 @@ namespace SyleTra
                 Console.WriteLine(exc.Message);
                 Console.WriteLine(exc.StackTrace);
             }
-            return uiTotalDumpCnt;
+            return uiCollected;
         }
         private uint Collect(string[] strExeNames, ref RegistryKey key, ref string strGlobalDumpFolder)
         {
-            uint uiTotalDumpCnt = 0;
+            uint uiCollected = 0;
             if (key == null)
             {
-                return uiTotalDumpCnt;
+                return uiCollected;
             }
             foreach (string strExeName in strExeNames)
             {
@@ -73,7 +73,7 @@ namespace SyleTra
                     // Example: "watcher.exe.*.dmp" matches only dumps named after that executable.
                     SourceFilter = strExeName + ".*.dmp";
                     Console.WriteLine("Collecting {0}", SourceFilter);
-                    uiTotalDumpCnt |= base.Collect();
+                    uiCollected |= base.Collect();
                 }
                 catch (Exception exc)
                 {
@@ -81,7 +81,7 @@ namespace SyleTra
                     Console.WriteLine(exc.StackTrace);
                 }   //try
             }   //foreach
-            return uiTotalDumpCnt;
+            return uiCollected;
         }
 
         /// <summary>

@@ -136,11 +136,11 @@ namespace SyleTra
 
             // An existing key is copied aside and restored later; a missing key only has to be
             // deleted on exit, since there is nothing to restore.
-            RegistryKey rkCurrentUserTBD = GetRootKey().OpenSubKey(TBDKey);
-            if (rkCurrentUserTBD != null)
+            RegistryKey rkTBD = GetRootKey().OpenSubKey(TBDKey);
+            if (rkTBD != null)
             {
                 m_eBackupCode = BackupCode.eTBDNeedRestore;
-                rkCurrentUserTBD.Close();
+                rkTBD.Close();
             }
             else
             {
@@ -259,22 +259,22 @@ namespace SyleTra
         /// </summary>
         private void SetMaxLoggingKey(RegistryKey parentKey, string strSubKey, bool bReadSet)
         {
-            RegistryKey rkBinUpdater = parentKey.CreateSubKey(strSubKey);
-            SetCommonValues(rkBinUpdater, true);
+            RegistryKey rkSubKey = parentKey.CreateSubKey(strSubKey);
+            SetCommonValues(rkSubKey, true);
 
-            rkBinUpdater.SetValue("TBDCT_ALL_FUNCTIONS", 0x1, RegistryValueKind.DWord);
-            rkBinUpdater.SetValue("TBDCT_ALL_MEMORY", 0x1, RegistryValueKind.DWord);
-            rkBinUpdater.SetValue("TBCT_INFO", 0x1, RegistryValueKind.DWord);
+            rkSubKey.SetValue("TBDCT_ALL_FUNCTIONS", 0x1, RegistryValueKind.DWord);
+            rkSubKey.SetValue("TBDCT_ALL_MEMORY", 0x1, RegistryValueKind.DWord);
+            rkSubKey.SetValue("TBCT_INFO", 0x1, RegistryValueKind.DWord);
 
             if (bReadSet)
             {
-                rkBinUpdater.SetValue("TBCT_READ", 0x1, RegistryValueKind.DWord);
+                rkSubKey.SetValue("TBCT_READ", 0x1, RegistryValueKind.DWord);
             }
             else
             {
-                rkBinUpdater.SetValue("TBCT_READ", 0x0, RegistryValueKind.DWord);
+                rkSubKey.SetValue("TBCT_READ", 0x0, RegistryValueKind.DWord);
             }
-            rkBinUpdater.Close();
+            rkSubKey.Close();
         }
 
         private void SetCommonValues(RegistryKey key, bool bLevelTrace)

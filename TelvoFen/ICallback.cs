@@ -9,7 +9,7 @@ namespace SyleTra
         /// </summary>
         void OnProgress(string strSrc, string strDest);
         /// <summary>
-        /// Receives the package path and how many files were collected.
+        /// Receives the package path and the mask of the items collected.
         /// </summary>
         void OnCompletion(string strPackagePath, UInt32 uiCollected);
     }

@@ -45,7 +45,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
         /// </summary>
         internal void StartTrace()
         {
-            NativeMethods.EVENT_TRACE_PROPERTIES etp = CommonEvenTraceProperties();
+            NativeMethods.EVENT_TRACE_PROPERTIES etp = CommonEventTraceProperties();
             // QPC client context makes events use high-resolution performance counter timestamps.
             etp.WNode.Flags = NativeMethods.WNodeFlags.TracedGuid;
             etp.WNode.ClientContext = (int)NativeMethods.ClientContext.Qpc;
@@ -105,10 +105,10 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
         {
             if (_handle != 0 && NativeMethods.IsValidHandle(_handle))
             {
-                NativeMethods.InternalGuid szGuid = new NativeMethods.InternalGuid(_guid.ToByteArray());
+                NativeMethods.InternalGuid controlGuid = new NativeMethods.InternalGuid(_guid.ToByteArray());
                 // The arguments are enable flag, no keyword flags, level 5, provider GUID and the
                 // session handle.
-                uint status = NativeMethods.EnableTrace((enable ? 1U : 0U), 0U, 5U, ref szGuid, _handle);
+                uint status = NativeMethods.EnableTrace((enable ? 1U : 0U), 0U, 5U, ref controlGuid, _handle);
                 switch (status)
                 {
                     case 0:
@@ -125,7 +125,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
         /// </summary>
         internal void FlushTrace()
         {
-            NativeMethods.EVENT_TRACE_PROPERTIES etp = CommonEvenTraceProperties();
+            NativeMethods.EVENT_TRACE_PROPERTIES etp = CommonEventTraceProperties();
             etp.WNode.Guid = new NativeMethods.InternalGuid(_guid.ToByteArray());
             uint status = NativeMethods.FlushTrace(_handle, _sessionName, ref etp);
             switch (status)
@@ -164,7 +164,7 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
         /// <param name="sessionName">Name of the session.</param>
         private static uint StopTrace(ulong handle, string sessionName)
         {
-            NativeMethods.EVENT_TRACE_PROPERTIES etp = CommonEvenTraceProperties();
+            NativeMethods.EVENT_TRACE_PROPERTIES etp = CommonEventTraceProperties();
             uint status = NativeMethods.StopTrace(handle, sessionName, ref etp);
             switch (status)
             {
@@ -182,10 +182,10 @@ namespace Microsoft.OfficeCommunicationsServer.Applications.Common.UnitTests
             return status;
         }
         /// <summary>
-        /// Commons the even trace properties.
+        /// The properties every trace call starts from.
         /// </summary>
         /// <returns></returns>
-        private static NativeMethods.EVENT_TRACE_PROPERTIES CommonEvenTraceProperties()
+        private static NativeMethods.EVENT_TRACE_PROPERTIES CommonEventTraceProperties()
         {
             NativeMethods.EVENT_TRACE_PROPERTIES etp = new NativeMethods.EVENT_TRACE_PROPERTIES();
             // The buffer layout is the properties block (120 bytes), then the log file name area
