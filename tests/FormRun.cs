@@ -56,7 +56,7 @@ namespace Tests
 
         public void SysCommand(int id)
         {
-            Message m = Message.Create(Form.Handle, 0x112, (IntPtr)id, IntPtr.Zero);
+            Message m = Message.Create(Form.Handle, (int)WindowMessages.wmSysCommand, (IntPtr)id, IntPtr.Zero);
             Call("WndProc", m);
             Pump(100);
         }
